@@ -8,8 +8,6 @@ using CTS.Data;
 using InvBatchProc;
 using CydeRex.Shared.Dal;
 using CydeRex.Shared.Dal.EntityClasses;
-using CydeRex.Shared.Dal.HelperClasses;
-using CydeRex.Shared.Dal.RelationClasses;
 
 namespace CydeRex {
   /// <summary>

@@ -1,0 +1,7 @@
+namespace CTS.Data {
+  public static class DataController {
+    public static class DefaultConnection {
+      public static string ConnectString => Settings.Get("DefaultConnectString");
+    }
+  }
+}

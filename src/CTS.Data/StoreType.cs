@@ -1,0 +1,6 @@
+namespace CTS.Data {
+  public enum StoreType {
+    StandAlone,
+    Chain
+  }
+}
