@@ -13,8 +13,8 @@ namespace InvBatchProc.Tests {
   /// </summary>
   public class InvBatchProcTests {
     static readonly string Server = Environment.GetEnvironmentVariable("INVBATCHPROC_DB") ?? "Host=localhost;Port=54329;Username=postgres";
-    const string Closed = "insert into Batch (BatchId, StoreId, ShortDescription, CreateDatetime, ClosedDatetime) values ({0}, {1}, 'store', now(), now());"
-      + "insert into BatchItem (BatchId, StoreId, RowId, Upc, Qty, RegularUnitPrice) values ({0}, {1}, gen_random_uuid(), 'A', 2.5, 1), ({0}, {1}, gen_random_uuid(), 'B', 1, 5);";
+    const string Closed = "insert into Batch (BatchId, StoreId, ShortDescription, CreateDatetime, ClosedDatetime) values (1, {0}, 'store', now(), now());"
+      + "insert into BatchItem (BatchId, StoreId, RowId, Upc, Qty, RegularUnitPrice) values (1, {0}, gen_random_uuid(), 'A', 2.5, 1), (1, {0}, gen_random_uuid(), 'B', 1, 5);";
 
     static string Cs(string db) => $"{Server};Database={db};Pooling=false";
 
@@ -44,7 +44,7 @@ namespace InvBatchProc.Tests {
     [Fact]
     public void StandAloneStoreBatchIsCopiedPricedAndPolled() {
       var open = "insert into Batch (BatchId, StoreId, CreateDatetime) values (2, 1, now());";
-      Assert.Equal(0, Run("StandAlone", "t_s1", "insert into ItemPrice values (1, 'A', 9, 8, 7, 6)", ("t_s1", string.Format(Closed, 1, 1) + open)));
+      Assert.Equal(0, Run("StandAlone", "t_s1", "insert into ItemPrice values (1, 'A', 9, 8, 7, 6)", ("t_s1", string.Format(Closed, 1) + open)));
       Assert.Equal("1", Sql("t_dw", "select string_agg(BatchId::text, ',') from Batch"));
       Assert.Equal("A 9 8 7 6,B 5", Sql("t_dw", "select string_agg(concat_ws(' ', Upc, RegularUnitPrice, RegularUnitCost, PromotedUnitPrice, PromotedUnitCost), ',' order by Upc) from BatchItem"));
       Assert.Equal(Sql("t_dw", "select PolledDatetime from Batch"), Sql("t_s1", "select PolledDatetime from Batch where BatchId = 1"));
@@ -54,7 +54,7 @@ namespace InvBatchProc.Tests {
     [Fact]
     public void ChainCollectsOnlineStoresAndSkipsOfflineAndFailingOnes() {
       var stores = $"insert into StoreConfig values (1, '0', '{Cs("t_s1")}'), (2, '0', '{Cs("t_none")}'), (3, '0', '{Cs("t_s3")}'), (4, '1', '{Cs("t_s4")}');";
-      Assert.Equal(0, Run("Chain", "t_ho", "", ("t_ho", stores), ("t_s1", string.Format(Closed, 1, 1)), ("t_s3", string.Format(Closed, 1, 3)), ("t_s4", string.Format(Closed, 1, 4))));
+      Assert.Equal(0, Run("Chain", "t_ho", "", ("t_ho", stores), ("t_s1", string.Format(Closed, 1)), ("t_s3", string.Format(Closed, 3)), ("t_s4", string.Format(Closed, 4))));
       Assert.Equal("1,3", Sql("t_dw", "select string_agg(StoreId::text, ',' order by StoreId) from Batch"));
       Assert.Equal(DBNull.Value, Sql("t_s4", "select PolledDatetime from Batch"));
     }
@@ -62,7 +62,7 @@ namespace InvBatchProc.Tests {
     [Fact]
     public void RunReturnsMinusOneWhileAnotherProcessHoldsTheMutex() {
       var mutex = new Mutex(true, "InvBatchProc");
-      var exitCode = Run("StandAlone", "t_s1", "", ("t_s1", string.Format(Closed, 1, 1)));
+      var exitCode = Run("StandAlone", "t_s1", "", ("t_s1", string.Format(Closed, 1)));
       mutex.ReleaseMutex();
       Assert.Equal(255, exitCode);
       Assert.Equal(DBNull.Value, Sql("t_s1", "select PolledDatetime from Batch"));
@@ -72,7 +72,7 @@ namespace InvBatchProc.Tests {
     public void RerunReplacesStaleWarehouseCopy() {
       var stale = "insert into Batch (BatchId, StoreId, ShortDescription, CreateDatetime) values (1, 1, 'stale', now());"
         + "insert into BatchItem (BatchId, StoreId, RowId, Upc, Qty) values (1, 1, gen_random_uuid(), 'C', 1);";
-      Assert.Equal(0, Run("StandAlone", "t_s1", stale, ("t_s1", string.Format(Closed, 1, 1))));
+      Assert.Equal(0, Run("StandAlone", "t_s1", stale, ("t_s1", string.Format(Closed, 1))));
       Assert.Equal("store", Sql("t_dw", "select string_agg(ShortDescription, ',') from Batch"));
       Assert.Equal("A,B", Sql("t_dw", "select string_agg(Upc, ',' order by Upc) from BatchItem"));
     }
@@ -80,7 +80,7 @@ namespace InvBatchProc.Tests {
     [Fact]
     public void EmptyConnectStringStopsTheRunBeforeAnyStoreIsCollected() {
       var stores = $"insert into StoreConfig values (1, '0', '{Cs("t_s1")}'), (2, '0', '');";
-      Assert.Equal(255, Run("Chain", "t_ho", "", ("t_ho", stores), ("t_s1", string.Format(Closed, 1, 1))));
+      Assert.Equal(255, Run("Chain", "t_ho", "", ("t_ho", stores), ("t_s1", string.Format(Closed, 1))));
       Assert.Equal(0L, Sql("t_dw", "select count(*) from Batch"));
     }
   }
