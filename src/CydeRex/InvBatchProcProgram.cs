@@ -45,8 +45,7 @@ namespace CydeRex {
 
     static void ProcessChainStores() {
       var siteLookup = new Dictionary<string, string>();
-      var ss = new Shared.Biz.StoreService();
-      var storeEntities = ss.GetStoreEntities();
+      var storeEntities = new Shared.Biz.StoreService().GetStoreEntities();
       foreach (StoreConfigEntity storeEntity in storeEntities) {
         // Stores whose ItemStatus is "1" are skipped with a warning and are never collected.
         if (storeEntity.ItemStatus == "1") {
@@ -60,11 +59,8 @@ namespace CydeRex {
         // A duplicate StoreId makes Add throw, which also aborts the whole run.
         siteLookup.Add($"{storeEntity.StoreId:g0}", storeEntity.ConnectString);
       }
-      foreach (var s in siteLookup) {
-        var siteName = s.Key;
-        var connString = s.Value;
-        ProcessSite(siteName, connString);
-      }
+      foreach (var site in siteLookup)
+        ProcessSite(site.Key, site.Value);
     }
 
     /// <summary>
