@@ -16,7 +16,7 @@ namespace InvBatchProc {
     public DateTime? CertifyDatetime { get; set; }
     public string CertifyLoginName { get; set; }
     public string Comments { get; set; }
-    public DateTime? HistoryDateTime { get; set; }
+    public DateTime? HistoryDatetime { get; set; }
     public string HistoryLoginName { get; set; }
   }
 }
